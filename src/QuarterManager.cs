@@ -103,7 +103,7 @@ namespace TransitionMod
                             jumpHeights.Add(jumpHeight);
                             avgJumpHeight = jumpHeights.Average();
                             if (jumpHeights.Count > 60)
-                                jumpHeights.RemoveAt(50);
+                                jumpHeights.RemoveAt(0);
                         }
                         if (jumpHeight > maxJumpHeight)
                             maxJumpHeight = jumpHeight;
