@@ -279,7 +279,7 @@ namespace UnityEngine
         public static void Trigger(GameObject trigger, Collider other)
         {
             StartPending();
-            foreach (MonoBehaviour behaviour in trigger.components.OfType<MonoBehaviour>().ToArray())
+            foreach (MonoBehaviour behaviour in trigger.components.OfType<MonoBehaviour>().Where(Live).ToArray())
                 Send(behaviour, "OnTriggerEnter", other);
         }
 
