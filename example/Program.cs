@@ -10,7 +10,7 @@ Engine.Step();
 
 GameObject human = GameObject.Find("Player_Human");
 Rigidbody body = human.GetComponent<Rigidbody>();
-Collider bike = human.transform.GetComponentsInChildren<Collider>()[0];
+Collider bike = Level.Bike(human);
 
 void Jump(string ramp, Vector3 velocity, string letter)
 {

@@ -31,8 +31,6 @@ public class ModTests
 
     static GameObject Find(string name) => GameObject.Find(name);
 
-    static Collider Bike(GameObject rider) => rider.transform.GetComponentsInChildren<Collider>()[0];
-
     static void Steps(int count)
     {
         for (int i = 0; i < count; i++)
@@ -78,9 +76,9 @@ public class ModTests
     public void RampRegistersEachRiderOnceAndFollowsHitTriggerRules()
     {
         GameObject networked = Find("Player_Networked");
-        Engine.Trigger(Find("quarterX"), Bike(human));
-        Engine.Trigger(Find("quarterX"), Bike(networked));
-        Engine.Trigger(Find("quarterX"), Bike(human));
+        Engine.Trigger(Find("quarterX"), Level.Bike(human));
+        Engine.Trigger(Find("quarterX"), Level.Bike(networked));
+        Engine.Trigger(Find("quarterX"), Level.Bike(human));
 
         Assert.Same(human.transform, QuarterManager.mainPlayer);
         Assert.NotNull(Manager(networked));
@@ -89,8 +87,8 @@ public class ModTests
 
         QuarterManager manager = Manager(human);
         Assert.Same(Find("quarterX").GetComponent<QuarterPipe>(), manager.activeQuarter);
-        Engine.Trigger(Find("quarterZ"), Bike(human));
-        Engine.Trigger(Find("quarterX"), Bike(human));
+        Engine.Trigger(Find("quarterZ"), Level.Bike(human));
+        Engine.Trigger(Find("quarterX"), Level.Bike(human));
         Assert.Same(Find("quarterZ").GetComponent<QuarterPipe>(), manager.activeQuarter);
 
         // Only the "Bike" collider makes the manager read the rider's parts again.
@@ -99,7 +97,7 @@ public class ModTests
         Collider wheel = Find("back_wheel").AddComponent<Collider>();
         Engine.Trigger(Find("quarterX"), wheel);
         Assert.NotSame(replaced, manager.vehicle);
-        Engine.Trigger(Find("quarterX"), Bike(human));
+        Engine.Trigger(Find("quarterX"), Level.Bike(human));
         Assert.Same(replaced, manager.vehicle);
     }
 
@@ -107,10 +105,10 @@ public class ModTests
     public void OtherRootsAreIgnoredAndNetworkedRidersGrabNoLetter()
     {
         GameObject other = Level.Rider("Player_Other");
-        Engine.Trigger(Find("quarterX"), Bike(other));
+        Engine.Trigger(Find("quarterX"), Level.Bike(other));
         Assert.Null(Manager(other));
 
-        Engine.Trigger(Find("U"), Bike(Find("Player_Networked")));
+        Engine.Trigger(Find("U"), Level.Bike(Find("Player_Networked")));
         Steps(2);
         Assert.Equal("Letters collected: 0/3", Hud("Letters"));
     }
@@ -118,7 +116,7 @@ public class ModTests
     [Fact]
     public void HudShowsHalfTheRiseForTheMainPlayerAndABailEndsTheJump()
     {
-        Engine.Trigger(Find("quarterX"), Bike(Find("Player_Networked")));
+        Engine.Trigger(Find("quarterX"), Level.Bike(Find("Player_Networked")));
         Level.TakeOff(human, Find("quarterX"), new Vector3(0, 6, 0), 0);
         float start = human.transform.position.y, peak = start;
         while (human.transform.position.y > 0)
@@ -178,7 +176,7 @@ public class ModTests
     public void CarryOverBoostFollowsTheSignOfTheSpeedOnceAJump()
     {
         // Registered on the ground, so the manager has seen the ground's forward (0, 0.87, 0.5).
-        Engine.Trigger(Find("quarterX"), Bike(human));
+        Engine.Trigger(Find("quarterX"), Level.Bike(human));
         Level.TakeOff(human, Find("quarterX"), new Vector3(0, 6, 0), 0);
         Engine.Step();
         Assert.Equal(0f, body.velocity.z);
@@ -243,8 +241,8 @@ public class ModTests
     {
         Level.TakeOff(human, Find("quarterX"), new Vector3(0, 6, 0), 0);
         Steps(5);
-        Engine.Trigger(Find("U"), Bike(human));
-        Engine.Trigger(Find("R"), Bike(human));
+        Engine.Trigger(Find("U"), Level.Bike(human));
+        Engine.Trigger(Find("R"), Level.Bike(human));
         Steps(5);
         Assert.Equal("Letters collected: 0/3", Hud("Letters"));
         Level.RideUntilLanded(human);
@@ -259,7 +257,7 @@ public class ModTests
     public void LetterIsDroppedOnABailAndGivenUpAfterThreeSeconds(float upSpeed, bool bail)
     {
         Level.TakeOff(human, Find("quarterX"), new Vector3(0, upSpeed, 0), 0);
-        Engine.Trigger(Find("U"), Bike(human));
+        Engine.Trigger(Find("U"), Level.Bike(human));
         cyclist.bailed = bail;
         Steps(2);
         cyclist.bailed = false;
@@ -280,8 +278,8 @@ public class ModTests
         GameObject noVehicle = Level.Rider("Player_Human"), noCyclist = Find("Player_Networked");
         UnityEngine.Object.Destroy(noVehicle.GetComponent<Vehicle>());
         UnityEngine.Object.Destroy(noCyclist.GetComponent<Cyclist>());
-        Engine.Trigger(Find("quarterX"), Bike(noVehicle));
-        Engine.Trigger(Find("quarterX"), Bike(noCyclist));
+        Engine.Trigger(Find("quarterX"), Level.Bike(noVehicle));
+        Engine.Trigger(Find("quarterX"), Level.Bike(noCyclist));
         noCyclist.GetComponent<Rigidbody>().velocity = new Vector3(0, 5, 0);
         Steps(3);
         Assert.Contains("ERROR: System.NullReferenceException", log.ToString());

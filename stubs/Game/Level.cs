@@ -63,8 +63,13 @@ public static class Level
         rider.GetComponent<Cyclist>().bunnyHopState = bunnyHop;
         rider.GetComponent<Rigidbody>().velocity = velocity;
         Engine.Step();
-        Engine.Trigger(ramp, rider.transform.GetComponentsInChildren<Collider>()[0]);
+        Engine.Trigger(ramp, Bike(rider));
     }
+
+    /// <summary>
+    /// The rider's "Bike" collider, the one that passes triggers.
+    /// </summary>
+    public static Collider Bike(GameObject rider) => rider.transform.GetComponentsInChildren<Collider>()[0];
 
     /// <summary>
     /// Steps until the rider is back on the ground, and once more so that the landing is seen.

@@ -2,7 +2,6 @@
 // members that the mod reads, in the global namespace as the game has them.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Reflection;
 using UnityEngine;
 
