@@ -37,14 +37,15 @@ namespace TransitionMod
         CollectibleLetter letterToCollect = null;
 
         /// <summary>
-        /// A new grab replaces any pending letter and resets the 3 second window, so checks already
-        /// running judge the newest letter.
+        /// A new grab replaces any pending letter, stops the checks already running and starts one
+        /// with a fresh 3 second window for the newest letter.
         /// </summary>
         public void LetterCollected(CollectibleLetter letter, Transform _player)
         {
             letterToCollect = letter;
             player = _player;
             checkTime = 0;
+            StopCoroutine("CheckLanding");
             StartCoroutine("CheckLanding");
         }
 

@@ -100,8 +100,11 @@ namespace UnityEngine
         {
             var routine = (IEnumerator)Engine.Send(this, methodName);
             if (routine.MoveNext())
-                Engine.coroutines.Add((this, routine));
+                Engine.coroutines.Add((this, methodName, routine));
         }
+
+        public void StopCoroutine(string methodName) =>
+            Engine.coroutines.RemoveAll(c => c.Item1 == this && c.Item2 == methodName);
     }
 
     public class Transform : Component, IEnumerable
@@ -221,7 +224,7 @@ namespace UnityEngine
     public static class Engine
     {
         internal static readonly List<GameObject> objects = new List<GameObject>();
-        internal static List<(MonoBehaviour, IEnumerator)> coroutines = new List<(MonoBehaviour, IEnumerator)>();
+        internal static List<(MonoBehaviour, string, IEnumerator)> coroutines = new List<(MonoBehaviour, string, IEnumerator)>();
         internal static readonly List<string> labels = new List<string>();
 
         static MonoBehaviour[] Behaviours() =>
@@ -270,10 +273,10 @@ namespace UnityEngine
             }
 
             var waiting = coroutines;
-            coroutines = new List<(MonoBehaviour, IEnumerator)>();
-            foreach (var (behaviour, routine) in waiting)
+            coroutines = new List<(MonoBehaviour, string, IEnumerator)>();
+            foreach (var (behaviour, methodName, routine) in waiting)
                 if (Live(behaviour) && routine.MoveNext())
-                    coroutines.Add((behaviour, routine));
+                    coroutines.Add((behaviour, methodName, routine));
         }
 
         public static void Trigger(GameObject trigger, Collider other)

@@ -249,6 +249,13 @@ public class ModTests
         Assert.Equal("Letters collected: 1/3", Hud("Letters"));
         Assert.Null(Find("R"));
         Assert.NotNull(Find("U"));
+
+        // A letter that triggers twice in a two-second flight still counts: the window stays 3 s.
+        Level.TakeOff(human, Find("quarterX"), new Vector3(0, 10, 0), 0);
+        Engine.Trigger(Find("M"), Level.Bike(human));
+        Engine.Trigger(Find("M"), Level.Bike(human));
+        Level.RideUntilLanded(human);
+        Assert.Equal("Letters collected: 2/3", Hud("Letters"));
     }
 
     [Theory]
