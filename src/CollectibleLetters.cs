@@ -23,7 +23,9 @@ namespace TransitionMod
             GameObject letterParent = GameObject.Find("letters");
             foreach (Transform child in letterParent.transform)
             {
-                CollectibleLetter letter = child.gameObject.AddComponent<CollectibleLetter>();
+                CollectibleLetter letter = child.gameObject.GetComponent<CollectibleLetter>();
+                if (letter == null)
+                    letter = child.gameObject.AddComponent<CollectibleLetter>();
                 letters.Add(letter);
             }
         }

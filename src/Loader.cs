@@ -29,8 +29,9 @@ namespace TransitionMod
 
 
             // Copies preferredX and preferredZ through reflection from the first component whose
-            // name contains "QuarterVariables". Children without one get no QuarterPipe. Both
-            // fields must be floats, or the cast throws.
+            // name contains "QuarterVariables" onto the child's QuarterPipe, which an earlier load
+            // may have added already. Children without one get no QuarterPipe. Both fields must be
+            // floats, or the cast throws.
             GameObject pipeParent = GameObject.Find("quarters");
             foreach (Transform child in pipeParent.transform)
             {
@@ -41,7 +42,9 @@ namespace TransitionMod
                         float preferredX = (float)component.GetType().GetField("preferredX").GetValue(component);
                         float preferredZ = (float)component.GetType().GetField("preferredZ").GetValue(component);
 
-                        QuarterPipe pipe = child.gameObject.AddComponent<QuarterPipe>();
+                        QuarterPipe pipe = child.gameObject.GetComponent<QuarterPipe>();
+                        if (pipe == null)
+                            pipe = child.gameObject.AddComponent<QuarterPipe>();
                         pipe.preferredX = preferredX;
                         pipe.preferredZ = preferredZ;
 
