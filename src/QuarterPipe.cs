@@ -27,11 +27,11 @@ namespace TransitionMod
                     if (root.name == "Player_Human")
                         QuarterManager.mainPlayer = root;
 
-                    GameObject player = new GameObject("QUARTERMANAGER");
-                    player.transform.SetParent(root);
-                    QuarterManager manager = player.AddComponent<QuarterManager>();
+                    GameObject managerObject = new GameObject("QUARTERMANAGER");
+                    managerObject.transform.SetParent(root);
+                    QuarterManager manager = managerObject.AddComponent<QuarterManager>();
                     manager.Initialize(root);
-                    players.Add(root, player);
+                    players.Add(root, managerObject);
 
                     // Applied to all players each time a new rider is registered.
                     Utilities.instance.AddGameModifierAllPlayers(GameModifiers.gameModifiers2);
