@@ -24,8 +24,8 @@ namespace TransitionMod
             cyclist = this.player.gameObject.GetComponent<Cyclist>();
             vehicle = this.player.gameObject.GetComponent<Vehicle>();
 
-            Wheel[] components = player.GetComponentsInChildren<Wheel>();
-            foreach (Wheel wheel in components)
+            Wheel[] wheels = player.GetComponentsInChildren<Wheel>();
+            foreach (Wheel wheel in wheels)
             {
                 if(wheel.ToString().Contains("back"))
                     backWheel = wheel;
@@ -213,9 +213,9 @@ namespace TransitionMod
 
                         // Sideways velocity is damped by the same fraction so the rider does not
                         // drift back out.
-                        Vector3 tmp = rigidbody.velocity;
-                        tmp.x = Mathf.Lerp(tmp.x, 0, lerp);
-                        rigidbody.velocity = tmp;
+                        Vector3 velocity = rigidbody.velocity;
+                        velocity.x = Mathf.Lerp(velocity.x, 0, lerp);
+                        rigidbody.velocity = velocity;
                     }
                 }
 
@@ -231,9 +231,9 @@ namespace TransitionMod
                         playerPosition.z = Mathf.Lerp(playerPosition.z, preferredZ, lerp);
                         player.position = playerPosition;
 
-                        Vector3 tmp = rigidbody.velocity;
-                        tmp.z = Mathf.Lerp(tmp.z, 0, lerp);
-                        rigidbody.velocity = tmp;
+                        Vector3 velocity = rigidbody.velocity;
+                        velocity.z = Mathf.Lerp(velocity.z, 0, lerp);
+                        rigidbody.velocity = velocity;
                     }
                 }
             }
